@@ -1,0 +1,7 @@
+namespace ZalriTix.Core.Models;
+
+public enum SoftwareLaunchType
+{
+    Executable,
+    WebConfig
+}
