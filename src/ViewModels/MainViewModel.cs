@@ -657,8 +657,8 @@ public sealed class MainViewModel : INotifyPropertyChanged
             }
 
             // With several files, each one is merged without saving or refreshing, then settings
-            // are saved once after the loop. A full backup among them still replaces the whole
-            // settings, and files after it merge into the restored set.
+            // are saved once after the loop. Each file is imported in Merge mode, so a full backup
+            // among them merges its entries too and never replaces the whole settings.
             var importedCount = 0;
             foreach (var filePath in dialog.FileNames)
             {
