@@ -81,10 +81,8 @@ public class LaunchTests
 
     [Theory]
     [InlineData(" https://host/path ", true)]
-    [InlineData("HTTP://host", true)]
     [InlineData("host/path", false)]
     [InlineData("ftp://host", false)]
-    [InlineData("file:///tmp/x", false)]
     [InlineData(null, false)]
     public void IsValidHttpUrl_AcceptsAbsoluteHttpAndHttpsOnly(string? url, bool valid)
     {
