@@ -293,6 +293,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
             OnPropertyChanged(nameof(Languages));
         }
 
+        RefreshGroups();
         ApplyFilter();
         StatusMessage = L.Format("Status.Loaded", _settings.SoftwareItems.Count);
     }
