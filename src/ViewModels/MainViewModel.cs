@@ -271,7 +271,15 @@ public sealed class MainViewModel : INotifyPropertyChanged
 
     private async Task PersistLanguageAsync()
     {
-        await _repository.SaveAsync(_settings);
+        // Nobody awaits this save, so a failure is shown here instead of being lost in the task.
+        try
+        {
+            await _repository.SaveAsync(_settings);
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(L.Error(ex), L.Get("Error.SaveFailed"), MessageBoxButton.OK, MessageBoxImage.Error);
+        }
     }
 
     private void NormalizeSelectedGroup()
@@ -395,7 +403,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
         OnPropertyChanged(nameof(TotalCountText));
     }
 
-    private void ShowEditor(ZalriTix.Core.Models.SoftwareConfig? existing)
+    private async void ShowEditor(ZalriTix.Core.Models.SoftwareConfig? existing)
     {
         if (existing is null && !ShowAddMenu)
         {
@@ -414,8 +422,15 @@ public sealed class MainViewModel : INotifyPropertyChanged
 
         if (window.ShowDialog() == true && window.Result is not null)
         {
-            // The dialog has closed by now, and the save continues without being awaited.
-            _ = SaveEditedAsync(existing, window.Result);
+            // The dialog has closed by now; a save that fails shows its error instead of a status.
+            try
+            {
+                await SaveEditedAsync(existing, window.Result);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(L.Error(ex), L.Get("Error.SaveFailed"), MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
     }
 

@@ -15,6 +15,7 @@ public partial class SoftwareEditorWindow : Window
     private readonly CardImageService _cardImageService;
     private readonly ObservableCollection<string> _cardTags = [];
     private readonly bool _isNew;
+    private readonly string _originalCardImagePath;
     /// <summary>
     /// Label keys are kept instead of text so labels follow a language change without rebuilding
     /// the options.
@@ -46,6 +47,7 @@ public partial class SoftwareEditorWindow : Window
         Result = existing is null
             ? new SoftwareConfig { SortOrder = 1 }
             : Clone(existing);
+        _originalCardImagePath = Result.CardImagePath;
 
         DataContext = Result;
         GroupComboBox.ItemsSource = availableGroups;
@@ -197,10 +199,7 @@ public partial class SoftwareEditorWindow : Window
         if (Result is null)
             return;
 
-        // Both deletes run: one removes every image stored for this Id, the other removes the
-        // currently referenced path, whose name may not follow the per-Id layout.
-        _cardImageService.DeleteAllImagesForSoftware(Result.Id);
-        _cardImageService.DeleteImage(Result.CardImagePath);
+        // Only the path is cleared here; Save_Click deletes the files, so Cancel keeps the image.
         ApplyCardImagePath(string.Empty);
         RefreshCardImagePreview();
     }
@@ -399,6 +398,13 @@ public partial class SoftwareEditorWindow : Window
         // Tags are copied back only after validation passes; returning early leaves
         // Result.CardTags as loaded.
         SyncCardTagsToResult();
+        // A cleared or replaced image goes only now. Both deletes run: one removes every image
+        // stored for this Id, the other the path the entry had, whose name may not follow the
+        // per-Id layout.
+        if (_cardImageService.ResolveFullPath(Result.CardImagePath) != _cardImageService.ResolveFullPath(_originalCardImagePath))
+            _cardImageService.DeleteImage(_originalCardImagePath);
+        if (string.IsNullOrWhiteSpace(Result.CardImagePath))
+            _cardImageService.DeleteAllImagesForSoftware(Result.Id);
         DialogResult = true;
         Close();
     }
