@@ -29,7 +29,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
     private readonly LaunchService _launchService;
     private readonly BrowserService _browserService;
     private readonly CardImageService _cardImageService;
-    private ZalriTix.Core.Models.SoftwareConfig? _selectedSoftware;
+    private SoftwareConfig? _selectedSoftware;
     private AppLanguage _selectedLanguage;
     private readonly ConfigBackupService _backupService = new();
     private readonly SoftwareCatalogService _catalogService = new();
@@ -119,7 +119,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
         }
     }
 
-    public ZalriTix.Core.Models.SoftwareConfig? SelectedSoftware
+    public SoftwareConfig? SelectedSoftware
     {
         get => _selectedSoftware;
         set
@@ -333,7 +333,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
         ApplyFilter();
     }
 
-    public async Task ReorderSoftwareInGroupAsync(string groupName, IReadOnlyList<ZalriTix.Core.Models.SoftwareConfig> groupItems, int sourceIndex, int targetIndex)
+    public async Task ReorderSoftwareInGroupAsync(string groupName, IReadOnlyList<SoftwareConfig> groupItems, int sourceIndex, int targetIndex)
     {
         // Reordering depends only on the search text, through the catalog service, and is refused
         // while it disallows it.
@@ -361,9 +361,9 @@ public sealed class MainViewModel : INotifyPropertyChanged
             return;
         }
 
-        var window = new ZalriTix.Views.GroupManagerWindow(this)
+        var window = new GroupManagerWindow(this)
         {
-            Owner = System.Windows.Application.Current.MainWindow
+            Owner = Application.Current.MainWindow
         };
         window.ShowDialog();
     }
@@ -403,7 +403,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
         OnPropertyChanged(nameof(TotalCountText));
     }
 
-    private async void ShowEditor(ZalriTix.Core.Models.SoftwareConfig? existing)
+    private async void ShowEditor(SoftwareConfig? existing)
     {
         if (existing is null && !ShowAddMenu)
         {
@@ -415,9 +415,9 @@ public sealed class MainViewModel : INotifyPropertyChanged
             return;
         }
 
-        var window = new ZalriTix.Views.SoftwareEditorWindow(existing, GetAssignableGroups())
+        var window = new SoftwareEditorWindow(existing, GetAssignableGroups())
         {
-            Owner = System.Windows.Application.Current.MainWindow
+            Owner = Application.Current.MainWindow
         };
 
         if (window.ShowDialog() == true && window.Result is not null)
@@ -434,7 +434,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
         }
     }
 
-    private async Task SaveEditedAsync(ZalriTix.Core.Models.SoftwareConfig? existing, ZalriTix.Core.Models.SoftwareConfig result)
+    private async Task SaveEditedAsync(SoftwareConfig? existing, SoftwareConfig result)
     {
         if (existing is null)
         {
@@ -467,7 +467,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
             : L.Get("Status.Updated");
     }
 
-    private static void CopyEditableFields(ZalriTix.Core.Models.SoftwareConfig source, ZalriTix.Core.Models.SoftwareConfig target)
+    private static void CopyEditableFields(SoftwareConfig source, SoftwareConfig target)
     {
         target.Name = source.Name;
         target.ExecutablePath = source.ExecutablePath;
@@ -560,7 +560,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
         await LaunchSoftwareAsync(SelectedSoftware);
     }
 
-    private async Task LaunchSoftwareAsync(ZalriTix.Core.Models.SoftwareConfig software, bool forceRunAsAdmin = false)
+    private async Task LaunchSoftwareAsync(SoftwareConfig software, bool forceRunAsAdmin = false)
     {
         try
         {
@@ -764,7 +764,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
         return SelectedSoftware is { IsEnabled: true } software && CanLaunch(software);
     }
 
-    private static bool CanLaunch(ZalriTix.Core.Models.SoftwareConfig software)
+    private static bool CanLaunch(SoftwareConfig software)
     {
         if (software.LaunchType == SoftwareLaunchType.WebConfig)
         {
