@@ -207,8 +207,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
 
     private async Task LoadFeatureFlagsAsync()
     {
-        var loaded = await _featureFlagsRepository.LoadAsync();
-        _featureFlags = loaded;
+        _featureFlags = await _featureFlagsRepository.LoadAsync();
         // The Chinese option depends on the loaded flags, so the language list is rebuilt here,
         // and commands requery their flag-based CanExecute.
         RefreshLanguages();
@@ -245,8 +244,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
         // Flags must load first, because they decide which languages are offered before the stored
         // language is checked against them.
         await LoadFeatureFlagsAsync();
-        var loaded = await _repository.LoadAsync();
-        _settings = loaded;
+        _settings = await _repository.LoadAsync();
         _settings.Language = AppConstants.NormalizeLanguageCode(_settings.Language);
         // The field is assigned directly to avoid the setter's save and its equality shortcut.
         // Only a fallback goes through the setter, which then also persists the corrected
@@ -296,10 +294,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
     {
         OnPropertyChanged(nameof(TotalCountText));
         NotifySelectedSoftwareDetailTexts();
-        foreach (var option in Languages)
-        {
-            OnPropertyChanged(nameof(Languages));
-        }
+        OnPropertyChanged(nameof(Languages));
 
         RefreshGroups();
         ApplyFilter();
@@ -447,7 +442,6 @@ public sealed class MainViewModel : INotifyPropertyChanged
             }
 
             _settings.SoftwareItems.Add(result);
-            _catalogService.EnsureKnownGroup(_settings, result.Group);
         }
         else
         {
