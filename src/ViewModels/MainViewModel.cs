@@ -73,7 +73,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
     /// <summary>
     /// This returns the live settings instance that the view model edits and saves, not a copy.
     /// </summary>
-    internal AppSettings SettingsSnapshot => _settings;
+    internal AppSettings Settings => _settings;
     public ObservableCollection<GroupSoftwareSection> SoftwareGroups { get; }
     public ObservableCollection<string> Groups { get; }
     public ObservableCollection<LanguageOption> Languages { get; }

@@ -24,7 +24,7 @@ public partial class GroupManagerWindow : Window
     private void RefreshList()
     {
         GroupsListView.ItemsSource = _catalogService
-            .QueryGrouped(_viewModel.SettingsSnapshot, string.Empty, "__ALL__", true)
+            .QueryGrouped(_viewModel.Settings, string.Empty, "__ALL__", true)
             .Select(section => new GroupRow(
                 section.Name,
                 LocalizationService.Instance.GetGroupDisplayName(section.Name),
@@ -44,7 +44,7 @@ public partial class GroupManagerWindow : Window
         var name = NewGroupTextBox.Text.Trim();
         try
         {
-            _catalogService.AddGroup(_viewModel.SettingsSnapshot, name);
+            _catalogService.AddGroup(_viewModel.Settings, name);
         }
         catch (Exception ex)
         {
@@ -73,7 +73,7 @@ public partial class GroupManagerWindow : Window
         var newName = dialog.InputText.Trim();
         try
         {
-            _catalogService.RenameGroup(_viewModel.SettingsSnapshot, row.Name, newName);
+            _catalogService.RenameGroup(_viewModel.Settings, row.Name, newName);
         }
         catch (Exception ex)
         {
@@ -108,7 +108,7 @@ public partial class GroupManagerWindow : Window
 
         try
         {
-            _catalogService.DeleteGroup(_viewModel.SettingsSnapshot, row.Name);
+            _catalogService.DeleteGroup(_viewModel.Settings, row.Name);
         }
         catch (Exception ex)
         {
